@@ -80,10 +80,10 @@ namespace Plugin
                 .Enrich.WithProperty("SourceName", Consts.SourceName)
                 .Enrich.WithProperty("ReleaseVersion", Consts.ReleaseVersion)
                 .Enrich.WithProperty("ReleaseType", Consts.ReleaseType)
-                .WriteTo.Http(Consts.ElkUrl, queueLimitBytes: null)
+                .WriteTo.Http(Environment.GetEnvironmentVariable("ELK_URL") ?? Consts.ElkUrl, queueLimitBytes: null)
                 .WriteTo.Sentry(item =>
                 {
-                    item.Dsn = Consts.SentryDsn;
+                    item.Dsn = Environment.GetEnvironmentVariable("SENTRY_DSN") ?? Consts.SentryDsn;
                     // Sends default personal data with each Sentry event.
                     item.SendDefaultPii = true;
                     item.StackTraceMode = Sentry.StackTraceMode.Enhanced;
