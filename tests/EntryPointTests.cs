@@ -100,14 +100,14 @@ namespace Plugin.Tests
             Serilog.Log.Error("error without exception");
             Serilog.Log.Information("information");
             Serilog.Log.Warning("warning");
-            Serilog.Log.Fatal("fatal");
+            Serilog.Log.Fatal(new InvalidOperationException("crash"), "fatal");
             plugin.Dispose();
 
             Assert.Contains(HostLines, l => l.StartsWith("ERROR error with exception System.InvalidOperationException: cause"));
             Assert.Contains("ERROR error without exception", HostLines);
             Assert.Contains("INFO information", HostLines);
             Assert.Contains("WARN warning", HostLines);
-            Assert.Contains("WARN fatal", HostLines);
+            Assert.Contains(HostLines, l => l.StartsWith("ERROR fatal System.InvalidOperationException: crash"));
         }
 
         [Fact]

@@ -33,9 +33,8 @@ namespace Plugin.LogEventSinks
             // A null format provider uses the current culture when rendering.
             var message = logEvent.RenderMessage(_formatProvider);
 
-            // Only Error maps to the host's Error; Fatal, Verbose, Debug and Warning all go to
-            // Warn.
-            if (logEvent.Level == LogEventLevel.Error)
+            // Error and Fatal map to the host's Error; Verbose, Debug and Warning all go to Warn.
+            if (logEvent.Level >= LogEventLevel.Error)
             {
                 // The exception is passed only when there is one, so the host gets just the
                 // message otherwise.
